@@ -118,9 +118,10 @@ namespace SqlServerStandIn
 							default: throw new TdsError(50000, 16, "Unsupported TDS packet type " + bType);
 						}
 					}
-					catch(TdsError ex)
+					catch(Exception ex)
 					{
-						WriteError(oWriter, ex);
+						// SQLite's own failures go back under a general number
+						WriteError(oWriter, (ex as TdsError) ?? new TdsError(50000, 16, ex.Message));
 						WriteDone(oWriter, 0xFD, DoneError, 0);
 						bLoginFailed = (bType == PacketLogin);
 					}
@@ -308,11 +309,8 @@ namespace SqlServerStandIn
 				// @handle OUTPUT, @params, @stmt, then the statement's own parameters
 				aParameters.RemoveRange(0, 3);
 				strSql = (string)aValues[2];
-				lock(m_Prepared)
-				{
-					iHandle = m_Prepared.Count + 1;
-					m_Prepared[iHandle] = strSql;
-				}
+				iHandle = m_Prepared.Count + 1;
+				m_Prepared[iHandle] = strSql;
 			}
 			else
 			{
@@ -410,16 +408,14 @@ namespace SqlServerStandIn
 			}
 
 			strSql = Regex.Replace(strSql, @"\bint\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
+			oMatch = Regex.Match(strSql, @"^\s*DROP\s+TABLE\s+(\S+)", RegexOptions.IgnoreCase);
 			try
 			{
 				return Run(strSql, aParameters);
 			}
-			catch(SqliteException ex)
+			catch(SqliteException ex) when (oMatch.Success && ex.Message.Contains("no such table"))
 			{
-				oMatch = Regex.Match(strSql, @"^\s*DROP\s+TABLE\s+(\S+)", RegexOptions.IgnoreCase);
-				if(oMatch.Success && ex.Message.Contains("no such table"))
-					throw new TdsError(3701, 11, "Cannot drop the table '" + oMatch.Groups[1].Value + "', because it does not exist or you do not have permission.");
-				throw new TdsError(50000, 16, ex.Message);
+				throw new TdsError(3701, 11, "Cannot drop the table '" + oMatch.Groups[1].Value + "', because it does not exist or you do not have permission.");
 			}
 		}
 
