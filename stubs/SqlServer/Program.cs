@@ -291,15 +291,12 @@ namespace SqlServerStandIn
 				throw new TdsError(2812, 16, "Could not find stored procedure.");
 			oReader.ReadUInt16();
 
-			List<object> aValues = new List<object>();
 			List<SqliteParameter> aParameters = new List<SqliteParameter>();
 			while(oReader.BaseStream.Position < aRpc.Length)
 			{
 				string strName = ReadBVarChar(oReader);
 				oReader.ReadByte();
-				object oValue = ReadValue(oReader);
-				aValues.Add(oValue);
-				aParameters.Add(new SqliteParameter(strName, oValue));
+				aParameters.Add(new SqliteParameter(strName, ReadValue(oReader)));
 			}
 
 			int iHandle;
@@ -307,15 +304,15 @@ namespace SqlServerStandIn
 			if(iProc == ProcPrepExec)
 			{
 				// @handle OUTPUT, @params, @stmt, then the statement's own parameters
+				strSql = (string)aParameters[2].Value;
 				aParameters.RemoveRange(0, 3);
-				strSql = (string)aValues[2];
 				iHandle = m_Prepared.Count + 1;
 				m_Prepared[iHandle] = strSql;
 			}
 			else
 			{
+				iHandle = (int)aParameters[0].Value;
 				aParameters.RemoveAt(0);
-				iHandle = (int)aValues[0];
 				if(!m_Prepared.TryGetValue(iHandle, out strSql))
 					throw new TdsError(8179, 16, "Could not find prepared statement with handle " + iHandle + ".");
 			}
