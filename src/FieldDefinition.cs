@@ -57,7 +57,7 @@ namespace ADONETUtilities
 
 		public bool IsMaxLength
 		{
-			get { return m_iLength == -1; }
+			get { return m_iLength == MaxLength; }
 		}
 
 		public bool PrimaryKey
