@@ -228,9 +228,7 @@ namespace ADONETUtilities
 		{
 			Status = "Creating stored procedure " + strName;
 
-			bool bSuccess = Creator.CreateStoredProcedure(strName, strCreateCommand);
-
-			return bSuccess;
+			return Creator.CreateStoredProcedure(strName, strCreateCommand);
 		}
 
 		/// Create a really long string for testing purposes
