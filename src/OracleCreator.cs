@@ -80,7 +80,7 @@ namespace ADONETUtilities
 			string strSql = "";
 			OleDbCommand oComm = null;
 			
-			/// Drop it if it's already there
+			// Drop it if it's already there
 			try
 			{
 				// Dropping first lets a rerun rebuild the table from scratch, so every load starts
@@ -91,10 +91,10 @@ namespace ADONETUtilities
 			}
 			catch(OleDbException)
 			{
-				/// Ignore fails - it would be an error if the table does not already exist
+				// Ignore fails - it would be an error if the table does not already exist
 			}
 
-			/// Create the table
+			// Create the table
 			try 
 			{
 				strSql = BuildTableCreateSql(def);
